@@ -1,6 +1,5 @@
 using HarmonyLib;
 using Jotunn.Configs;
-using Jotunn.Elements;
 using Jotunn.Utils;
 using UnityEngine;
 
