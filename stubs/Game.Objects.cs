@@ -71,7 +71,7 @@ public class ShipControlls : MonoBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public string GetHoverText() => m_user ? "[E] Release the rudder" : "[E] Steer";
+    public string GetHoverText() => "[E] Steer";
 
     public bool InUseDistance(Humanoid human) => Vector3.Distance(human.transform.position, transform.position) < m_maxUseRange;
 }

@@ -7,14 +7,12 @@ namespace TMPro;
 public enum TextAlignmentOptions
 {
     Left,
-    Center,
     Bottom
 }
 
 public enum TextWrappingModes
 {
-    NoWrap,
-    Normal
+    NoWrap
 }
 
 public enum TextOverflowModes

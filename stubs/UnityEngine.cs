@@ -216,14 +216,11 @@ public class Transform : Component
     public Vector3 localPosition;
 
     public Transform parent => m_parent;
-    public int childCount => m_children.Count;
     public Vector3 position
     {
         get => m_parent ? m_parent.position + localPosition : localPosition;
         set => localPosition = m_parent ? value - m_parent.position : value;
     }
-
-    public Transform GetChild(int index) => m_children[index];
 
     public void SetParent(Transform parent, bool worldPositionStays = true)
     {
@@ -350,7 +347,7 @@ public static class Input
 
 public enum KeyCode
 {
-    None, Return, Escape, Space,
+    None, Return,
     A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
 }
 

@@ -31,7 +31,10 @@ public class PluginTests : WorldTest
         Assert.Equal(10, targets.Length);
         Assert.All(targets, m => Assert.Contains(Plugin.PluginGUID, Harmony.GetPatchInfo(m).Owners));
 
+        FileSystemWatcher watcher = (FileSystemWatcher)typeof(Plugin)
+            .GetField("_configWatcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Plugin);
         UnityEngine.Object.Destroy(Host.Plugin.gameObject);
+        Assert.False(watcher.EnableRaisingEvents);
         Assert.All(targets, m => Assert.DoesNotContain(Plugin.PluginGUID, Harmony.GetPatchInfo(m)?.Owners.ToArray() ?? []));
         // Loaded again for the other tests.
         Host.Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
