@@ -36,7 +36,7 @@ public class NamingTests : WorldTest
     }
 
     [Fact]
-    public void Refusals_NamingOff_Ward_Privilege_Placing()
+    public void Refusals_NamingOff_Ward_Privilege_Placing_NoInput()
     {
         ModConfig.AllowNamingDoors.Value = false;
         PressNameKey(Spawn("wood_door", new Vector3(0f, 0f, 5f)));
@@ -66,6 +66,13 @@ public class NamingTests : WorldTest
         Host.Player.m_placeMode = true;
         PressNameKey(unnamed);
         Assert.False(TextInput.IsVisible());
+
+        // Another text box takes the player's input.
+        Host.Player.m_placeMode = false;
+        TextInput.instance.m_panel.SetActive(true);
+        TextInput.instance.m_topic.text = "";
+        PressNameKey(unnamed);
+        Assert.Equal("", TextInput.instance.m_topic.text);
     }
 
     [Fact]
