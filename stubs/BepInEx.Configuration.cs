@@ -177,12 +177,10 @@ public class ConfigDescription
     {
         Description = description;
         AcceptableValues = acceptableValues;
-        Tags = tags;
     }
 
     public string Description { get; }
     public AcceptableValueBase AcceptableValues { get; }
-    public object[] Tags { get; }
 }
 
 public abstract class AcceptableValueBase
