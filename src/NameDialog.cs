@@ -12,7 +12,7 @@ namespace NameMoreThings;
 /// <summary>
 /// Naming dialog built on the vanilla text input, with a strip of two
 /// checkboxes under the panel:
-/// "Show name tag above ship" (boats only, while <see cref="ModConfig.LabelsEnabled"/>)
+/// "Show name above boat" (boats only, while <see cref="ModConfig.LabelsEnabled"/>)
 /// and "Show on map" (while <see cref="ModConfig.MapEnabled"/>).
 /// On a gamepad, Y toggles the first checkbox and LT the second.
 /// </summary>
@@ -260,9 +260,9 @@ internal static class NameDialog
         Transform labelTransform = toggle.transform.Find("Label");
         TMP_Text label = labelTransform ? labelTransform.GetComponent<TMP_Text>() : null;
         float textWidth = label ? label.GetPreferredValues(label.text).x : 0f;
-        // 36 covers the box plus gap (26 + 10). When TMP reports no width, 150 is used so the
-        // toggle keeps a usable size.
-        return 36f + (textWidth > 1f ? textWidth : 150f);
+        // The box and the gap before the label come first. When TMP reports no width, 150 is used
+        // so the toggle keeps a usable size.
+        return BoxSize + LabelGap + (textWidth > 1f ? textWidth : 150f);
     }
 
     /// <summary>Anchor the toggle's left edge at <paramref name="left"/>,
@@ -345,8 +345,6 @@ internal static class NameDialog
     private static Toggle CreateToggle(Transform parent, string labelToken, string joyHint,
         TMP_Text textTemplate, GameObject hintTemplate, Action<bool> onChanged)
     {
-        const float labelGap = LabelGap;
-
         GameObject toggleObj = new GameObject("Toggle", typeof(RectTransform));
         toggleObj.transform.SetParent(parent, false);
 
@@ -388,7 +386,7 @@ internal static class NameDialog
         labelRect.anchorMin = Vector2.zero;
         labelRect.anchorMax = Vector2.one;
         labelRect.pivot = new Vector2(0f, 0.5f);
-        labelRect.offsetMin = new Vector2(BoxSize + labelGap, 0f);
+        labelRect.offsetMin = new Vector2(BoxSize + LabelGap, 0f);
         labelRect.offsetMax = Vector2.zero;
         // Fixed size without wrapping; the label is cut off with an ellipsis, and PreferredWidth
         // measures the unwrapped text.
