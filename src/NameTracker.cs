@@ -228,9 +228,9 @@ internal static class NameTracker
             s_tracked.Remove(id);
         }
 
-        foreach (List<ZDO> sharedPortalTags in s_zdoMan.GetPortals().Values)
+        foreach (List<ZDO> portalsSharingTag in s_zdoMan.GetPortals().Values)
         {
-            foreach (ZDO zdo in sharedPortalTags)
+            foreach (ZDO zdo in portalsSharingTag)
             {
                 if (zdo.GetString(ZDOVars.s_tag).Length > 0)
                 {
@@ -320,16 +320,16 @@ internal static class NameTracker
     {
         private static void Postfix()
         {
-            foreach (var remote in Remotes)
+            foreach (var mirror in Remotes)
             {
-                remote.Clear();
+                mirror.Clear();
             }
 
             // Reset each session; set only when a list from the server arrives, which stops
             // TrackRpc calls to servers without the mod.
             s_serverHasMod = false;
-            ZRoutedRpc.instance.Register<ZDOID>(TrackRpc, new Action<long, ZDOID>(RPC_Track));
-            ZRoutedRpc.instance.Register<ZPackage>(ListRpc, new Action<long, ZPackage>(RPC_List));
+            ZRoutedRpc.instance.Register<ZDOID>(TrackRpc, RPC_Track);
+            ZRoutedRpc.instance.Register<ZPackage>(ListRpc, RPC_List);
         }
     }
 
